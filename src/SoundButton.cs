@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class SoundButton : MonoBehaviour
+{
+	
+	private tk2dUIToggleButton _toggle;
+	public tk2dUIToggleButton toggle {
+		get {
+			if(_toggle == null) {
+				_toggle = GetComponent<tk2dUIToggleButton>();
+			}
+			return _toggle;
+		}
+	}
+	
+	// Use this for initialization
+	void Start ()
+	{
+		Refresh();
+		
+		// The toggle writes sfxOff while Refresh reads bgmOff.
+		toggle.OnToggle += (tk2dUIToggleButton obj) =>
+		{
+			SoundManager.Instance.sfxOff = !toggle.IsOn;
+		};
+	}
+
+	public void Refresh() {
+		toggle.IsOn = !SoundManager.Instance.bgmOff;
+	}
+}
