@@ -255,9 +255,8 @@ public class BoardController : Singleton<BoardController>
 	
 	public void ShowHints()
 	{
-		// Indexed by Type - 1, so every type must be no greater than totalTypes here (36), which
-		// is smaller than Board's own totalTypes.
-		Tile[] existing = new Tile[totalTypes];
+		// Indexed by Type - 1, so it is sized by the board's totalTypes, the types it deals.
+		Tile[] existing = new Tile[board.totalTypes];
 		foreach(Tile t in board.tiles)
 		{
 			if(board.IsTileFree(t))

@@ -588,7 +588,7 @@ public class Game : Singleton<Game>
 	public void EnableRandomMusic()
 	{
 		userModel.randomMusic = true;
-		ApplyRandomMode();
+		ApplyRandomMusic();
 	}
 
 	public void DisableRandomMode()

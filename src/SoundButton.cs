@@ -18,7 +18,6 @@ public class SoundButton : MonoBehaviour
 	{
 		Refresh();
 		
-		// The toggle writes sfxOff while Refresh reads bgmOff.
 		toggle.OnToggle += (tk2dUIToggleButton obj) =>
 		{
 			SoundManager.Instance.sfxOff = !toggle.IsOn;
@@ -26,6 +25,6 @@ public class SoundButton : MonoBehaviour
 	}
 
 	public void Refresh() {
-		toggle.IsOn = !SoundManager.Instance.bgmOff;
+		toggle.IsOn = !SoundManager.Instance.sfxOff;
 	}
 }

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Text shown on the tk2dTextMesh beside it.
+/// </summary>
+public class OutlineTextmesh : MonoBehaviour
+{
+	public string text
+	{
+		get { return GetComponent<tk2dTextMesh>().text; }
+		set { GetComponent<tk2dTextMesh>().text = value; }
+	}
+}
