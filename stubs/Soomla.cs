@@ -1,6 +1,5 @@
-// Stand-in for the Soomla store plug-in: virtual items, the store catalogue, an inventory whose
-// balances live in a JSON file under Application.persistentDataPath, and a market that never
-// takes payment (every purchase is reported as cancelled).
+// Stand-in for the Soomla store plug-in: items, catalogue, an inventory kept in a JSON file under
+// Application.persistentDataPath, and a market that never takes payment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -94,7 +93,6 @@ namespace Soomla.Store {
 	public static class StoreInfo {
 		internal static readonly Dictionary<string, VirtualItem> items = new Dictionary<string, VirtualItem>();
 
-		// Null for an id that was never registered.
 		public static VirtualItem GetItemByItemId(string itemId) {
 			VirtualItem item;
 			items.TryGetValue(itemId, out item);
@@ -114,7 +112,7 @@ namespace Soomla.Store {
 			initialized = true;
 		}
 
-		// Answers at once; each market item's price text is made from its own price.
+		// Answers at once; price texts are made from the items' own prices.
 		public static void RefreshMarketItemsDetails() {
 			if (!initialized) {
 				StoreEvents.Refreshed(null, "The store is not initialized.");
@@ -131,7 +129,7 @@ namespace Soomla.Store {
 		}
 	}
 
-	// Balances by item id, in soomla_balances.json under the current persistentDataPath, read at every call.
+	// Balances by item id, in soomla_balances.json under the current persistentDataPath.
 	public static class StoreInventory {
 		static string FilePath { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "soomla_balances.json"); } }
 
@@ -157,12 +155,12 @@ namespace Soomla.Store {
 
 		public static void GiveItem(string itemId, int amount) { Change(itemId, amount); }
 
-		// A balance never goes below zero.
+		// Never below zero.
 		public static void TakeItem(string itemId, int amount) { Change(itemId, -amount); }
 
-		// The market answers unpaid: the purchase starts, is cancelled, and no balance changes.
+		// Unpaid: the purchase starts and is cancelled; no balance changes.
 		public static void BuyItem(string itemId) {
-			UnityEngine.Debug.Log("BuyItem " + itemId + ": cancelled, the market takes no payment");
+			UnityEngine.Debug.Log("BuyItem " + itemId + ": cancelled (unpaid)");
 			StoreEvents.PurchaseRefused(StoreInfo.GetItemByItemId(itemId) as PurchasableVirtualItem);
 		}
 	}

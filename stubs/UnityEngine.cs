@@ -87,7 +87,7 @@ namespace UnityEngine
 			ownTransform = new Transform();
 			ownTransform.Attach(this);
 			Engine.objects.Add(this);
-			wasActive = true;
+			wasActive = !Engine.loading;
 		}
 
 		public GameObject() : this("New Game Object") { }
@@ -122,7 +122,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.Attach(this);
 			components.Add(c);
-			if (activeInHierarchy) Engine.Wake(c);
+			if (activeInHierarchy && wasActive) Engine.Wake(c);
 			return c;
 		}
 
@@ -297,6 +297,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 		static int pendingScene = -1;
 		static int frame;
+		internal static bool loading;
 
 		/// <summary>
 		/// Exceptions thrown by scripts during messages and coroutines; the engine logs them and goes on.
@@ -346,7 +347,11 @@ namespace UnityEngine
 					if (go.transform.parent == null && !go.keep && !go.template) DestroyNow(go);
 				Application.loadedLevel = index;
 				Application.loadedLevelName = scenes[index].Key;
+				loading = true;
 				scenes[index].Value();
+				loading = false;
+				foreach (GameObject go in objects.ToArray())
+					if (go.transform.parent == null) UpdateActivity(go);
 			}
 			var behaviours = new List<MonoBehaviour>();
 			foreach (GameObject go in objects.ToArray())
@@ -458,10 +463,12 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// Sends the messages of a change of activity to the object and everything under it.
+		/// Sends the messages of a change of activity to the object and everything under it; while a
+		/// scene is being built they wait until all its objects are there, as the engine's load does.
 		/// </summary>
 		internal static void UpdateActivity(GameObject go)
 		{
+			if (loading) return;
 			bool now = go.activeInHierarchy;
 			if (now != go.wasActive)
 			{
@@ -602,7 +609,10 @@ namespace UnityEngine
 			foreach (var pair in map)
 				if (!(pair.Key is Transform) && !(pair.Key is GameObject)) CopyFields(pair.Key, pair.Value, map);
 			copy.template = false;
-			copy.transform.parent = null;
+			bool wasLoading = loading;
+			loading = false;
+			UpdateActivity(copy);
+			loading = wasLoading;
 			return map[original];
 		}
 
