@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-	static T instance;
+	protected static T instance;
 
 	public static T Instance
 	{

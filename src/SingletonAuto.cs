@@ -6,19 +6,16 @@ using UnityEngine;
 /// Like Singleton, but when the scene has no T one is made (through a public static T.Create() where
 /// T declares one, else on a new object) and kept across scene loads.
 /// </summary>
-public class SingletonAuto<T> : MonoBehaviour where T : MonoBehaviour
+public class SingletonAuto<T> : Singleton<T> where T : MonoBehaviour
 {
-	static T instance;
-
-	public static T Instance
+	public new static T Instance
 	{
 		get
 		{
-			if (instance == null) instance = FindObjectOfType(typeof(T)) as T;
-			if (instance == null)
+			if (Singleton<T>.Instance == null)
 			{
 				// Awake of the made object may reach Instance before it is stored here; the search
-				// above finds it then.
+				// in Singleton finds it then.
 				MethodInfo create = typeof(T).GetMethod("Create", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
 				T made = create != null ? create.Invoke(null, null) as T : new GameObject(typeof(T).Name).AddComponent<T>();
 				DontDestroyOnLoad(made.gameObject);
@@ -26,10 +23,5 @@ public class SingletonAuto<T> : MonoBehaviour where T : MonoBehaviour
 			}
 			return instance;
 		}
-	}
-
-	public virtual void OnDestroy()
-	{
-		if (instance == this) instance = null;
 	}
 }
