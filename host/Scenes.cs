@@ -55,6 +55,9 @@ public static class Scenes
 		resumeTarget = null;
 		Go("Main Camera").AddComponent<tk2dCamera>().gameObject.AddComponent<Camera>();
 		Go("Localization").AddComponent<LocalizationManager>();
+		tk2dAutoFont fonts = Go("Fonts").AddComponent<tk2dAutoFont>();
+		fonts.cnFont = new tk2dFontData { name = "cn-font" };
+		fonts.enFont = new tk2dFontData { name = "en-font" };
 		Sound("Music", null, true).GetComponent<AudioSource>().clip = Clip("menu-bgm");
 		Sound("Sfx", null, false);
 		MenusManager menus = Menus();
