@@ -163,6 +163,7 @@ public static class Scenes
 		Fill(hud, "gameWinGo: finalScoreLabel bonusLabel dragon zenFan expertFan normalScoreLabel starBonusLabel normalScorePrompt expertStar expBar scroll fan gameOverButtons",
 			"gameOverButtons: nextButton retryButton", "sunDialog: sunLabel", "refillGo: refillShuffleLabel", "hintGo: hintsLabel lightSprite",
 			"settingPanel: menuButton helpButton closePanelButton bgmButton sfxButton musicLabel randomeMusicLabel radioSprite");
+		hud.scoreLabel.format = hud.finalScoreLabel.format = "{0:0}";
 		hud.finalBonusLabel.gameObject.SetActive(false);
 		hud.light2.SetActive(false);
 		hud.randomeMusicLabel.AddComponent<tk2dTextMesh>().text = "Random";
