@@ -61,14 +61,55 @@ public abstract class GameTest : IDisposable
 	}
 
 	/// <summary>
-	/// Matches free pairs as a player would until the board is empty.
+	/// The board as the host shows it: x, y, z, type of each tile.
 	/// </summary>
-	protected static void ClearBoard()
+	protected static List<int[]> Layout()
 	{
-		for (string[][] pair = FreePair(); pair != null; pair = FreePair())
+		return Tiles().Select(t => new[] { int.Parse(t[1]), int.Parse(t[2]), int.Parse(t[3]), int.Parse(t[5]) }).ToList();
+	}
+
+	/// <summary>
+	/// Free: no tile above overlaps the 2x2 block, and the left or the right side is open.
+	/// </summary>
+	static bool Free(List<int[]> tiles, int[] t)
+	{
+		Func<int[], bool> near = u => Math.Abs(u[1] - t[1]) < 2;
+		return !tiles.Any(u => u[2] > t[2] && Math.Abs(u[0] - t[0]) < 2 && near(u))
+			&& (!tiles.Any(u => u[2] == t[2] && u[0] == t[0] - 2 && near(u)) || !tiles.Any(u => u[2] == t[2] && u[0] == t[0] + 2 && near(u)));
+	}
+
+	/// <summary>
+	/// An order of free pairs that clears the tiles, found by search; null when there is none.
+	/// </summary>
+	static List<int[][]> Solve(List<int[]> tiles, HashSet<string> seen = null)
+	{
+		if (tiles.Count == 0) return new List<int[][]>();
+		seen = seen ?? new HashSet<string>();
+		if (!seen.Add(string.Join(" ", tiles.Select(t => t[0] + "," + t[1] + "," + t[2])))) return null;
+		List<int[]> free = tiles.Where(t => Free(tiles, t)).ToList();
+		for (int i = 0; i < free.Count; i++)
+			for (int j = i + 1; j < free.Count; j++)
+			{
+				if (free[i][3] != free[j][3]) continue;
+				List<int[][]> rest = Solve(tiles.Where(t => t != free[i] && t != free[j]).ToList(), seen);
+				if (rest == null) continue;
+				rest.Insert(0, new[] { free[i], free[j] });
+				return rest;
+			}
+		return null;
+	}
+
+	/// <summary>
+	/// Solves the board and matches its pairs; after each match counted in pauses the combo runs out.
+	/// </summary>
+	protected static void ClearBoard(params int[] pauses)
+	{
+		List<int[][]> order = Solve(Layout());
+		Assert.NotNull(order);
+		for (int i = 0; i < order.Count; i++)
 		{
-			Press(pair[0]);
-			Press(pair[1]);
+			foreach (int[] t in order[i]) Assert.Equal("", Do(string.Format("tile {0} {1} {2}", t[0], t[1], t[2])));
+			if (pauses.Contains(i + 1)) Do("wait 7");
 		}
 		Assert.Empty(Tiles());
 	}
