@@ -24,6 +24,7 @@ public class MenusManager : SingletonAuto<MenusManager>
 	void Start()
 	{
 		if (pages == null) return;
+		SingletonAuto<Loading>.Instance.Hide();
 		userModel.UnlockNewPackages();
 		pages.Setup();
 		pages.CurrentPage = userModel.data.currentPack;
