@@ -18,8 +18,8 @@ public static class Host
 
 	static void Main(string[] args)
 	{
-		string folder = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("ZEN_TILES_SAVE")
-			?? Path.Combine(Path.GetTempPath(), "zen-tiles-save");
+		string folder = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("TILES_SAVE")
+			?? Path.Combine(Path.GetTempPath(), "tiles-save");
 		Start(folder);
 		Console.WriteLine(Do("show"));
 		string line;

@@ -98,7 +98,7 @@ public static class Scenes
 		Button(Go("help"), null, null).AddComponent<HelpButton>();
 		Button(Go("shop"), null, null).AddComponent<ShopButton>();
 		Button(Go("premium"), null, null).AddComponent<ShowPremiumButton>();
-		Button(Go("fullVersion"), null, null).AddComponent<FullVersionButton>().url = "https://example.com/zen-tiles-full";
+		Button(Go("fullVersion"), null, null).AddComponent<FullVersionButton>().url = "https://example.com/full-version";
 		Button(Go("leaderboard"), null, null).AddComponent<HighScoreButton>();
 		Toggle(Go("sound")).AddComponent<SoundButton>();
 		Button(Go("review"), null, null).GetComponent<tk2dUIItem>().OnClick += () => SingletonAuto<UserModel>.Instance.UnlockNeedReviewPackages();

@@ -9,9 +9,9 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, Escape, Space, Return, Backspace, LeftArrow, RightArrow, UpArrow, DownArrow }
+	public enum KeyCode { None, Escape }
 
-	public enum SystemLanguage { Chinese, English, Unknown }
+	public enum SystemLanguage { Chinese, English }
 
 	public class HideInInspector : Attribute { }
 

@@ -13,7 +13,7 @@ using Xunit;
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-	protected readonly string folder = Path.Combine(Path.GetTempPath(), "zen-tiles-test-" + Guid.NewGuid().ToString("N"));
+	protected readonly string folder = Path.Combine(Path.GetTempPath(), "tiles-test-" + Guid.NewGuid().ToString("N"));
 
 	protected GameTest()
 	{

@@ -333,7 +333,7 @@ public class JobTests : GameTest
 			Click(menus[i] + "Close");
 		}
 		Click("fullVersion");
-		Assert.Contains("url: https://example.com/zen-tiles-full", Show());
+		Assert.Contains("url: https://example.com/full-version", Show());
 		Click("leaderboard");
 		Click("Bamboo");
 		Click("expertButton");
