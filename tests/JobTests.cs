@@ -144,6 +144,7 @@ public class JobTests : GameTest
 	public void PowerUpsShuffleRefillSunAndHint()
 	{
 		PlayFirstStage();
+		foreach (Tile t in Object.FindObjectsOfType<Tile>()) t.Type = 42;
 		Click("hintGo");
 		Tile[] blinking = Object.FindObjectsOfType<Tile>().Where(t => t.maskSprite2.gameObject.activeSelf).ToArray();
 		Assert.Equal(2, blinking.Length);
@@ -226,6 +227,8 @@ public class JobTests : GameTest
 		Assert.Contains("musicLabel: \"1\"", Show());
 		Click("randomMusic");
 		Assert.True(Data.randomMusic);
+		Assert.Equal(1, Data.tile);
+		Assert.Equal(0, Data.tileBg);
 		Click("radio");
 		Assert.Contains("radioSprite: <radio-off>", Show());
 		Click("closePanelButton");
