@@ -33,6 +33,14 @@ public abstract class GameTest : IDisposable
 	protected static string Show() { return Host.Do("show"); }
 
 	/// <summary>
+	/// The first line of a show that starts so.
+	/// </summary>
+	protected static string Line(string show, string start)
+	{
+		return show.Split('\n').FirstOrDefault(l => l.StartsWith(start));
+	}
+
+	/// <summary>
 	/// The tiles that show lists: x, y, z, type, free.
 	/// </summary>
 	protected static List<string[]> Tiles()

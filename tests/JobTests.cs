@@ -18,11 +18,6 @@ public class JobTests : GameTest
 		Assert.Equal("", Do("click " + name));
 	}
 
-	static string Line(string show, string start)
-	{
-		return show.Split('\n').FirstOrDefault(l => l.StartsWith(start));
-	}
-
 	/// <summary>
 	/// Clears the board, then lets the win panel play out.
 	/// </summary>

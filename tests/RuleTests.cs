@@ -23,11 +23,6 @@ public class RuleTests : GameTest
 		Assert.Contains("scene: Game", Show());
 	}
 
-	static string Line(string show, string start)
-	{
-		return show.Split('\n').FirstOrDefault(l => l.StartsWith(start));
-	}
-
 	[Fact]
 	public void TileIsFreeOnlyUncoveredWithASideOpenAndBlockedOnesAreRefused()
 	{
