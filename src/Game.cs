@@ -691,7 +691,7 @@ public class Game : Singleton<Game>
 
 	void Update()
 	{
-		if(Input.GetKey(KeyCode.Escape)) {
+		if(Input.GetKeyDown(KeyCode.Escape)) {
 			if(hud.gameWinGo.activeInHierarchy) {
 				Menu();
 			} else {

@@ -202,15 +202,15 @@ public class ScreenshotBoard : Singleton<ScreenshotBoard>
 	}
 	
 	/// <summary>
-	/// Layout is a flat list of x,y,z triples; the tile type comes from the array index modulo
-	/// totalTypes, so preview types are arbitrary.
+	/// Layout is a flat list of x,y,z triples; the tile type is the array index modulo totalTypes,
+	/// plus one, so preview types are arbitrary.
 	/// </summary>
 	public void NewBoard(int[] layout, int layers, int rows, int columns) {
 		Clear(false);
 		SetSize(columns, rows, layers);
 
 		for(int i = 0; i < layout.Length; i+=3) {
-			NewTile(layout[i], layout[i+1], layout[i+2], i % totalTypes, bg);
+			NewTile(layout[i], layout[i+1], layout[i+2], i % totalTypes + 1, bg);
 		}
 		UpdateHighlights(false);
 

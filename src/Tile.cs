@@ -30,7 +30,7 @@ public class Tile : MonoBehaviour {
     public bool dead;
 
     public bool hideSprite {
-        get { return sprite.gameObject.activeSelf; }
+        get { return !sprite.gameObject.activeSelf; }
         set { sprite.gameObject.SetActive(!value); }
     }
 
@@ -113,13 +113,14 @@ public class Tile : MonoBehaviour {
         t2 = HOTween.To(center.transform, 0.5f,
             new TweenParms().Prop("localScale", new Vector3(1.2f, 1.2f, 1f)).Loops(-1, LoopType.Yoyo));
         yield return new WaitForSeconds(3);
+        t1.Kill();
+        t2.Kill();
         if (dead) {
             yield break;
         }
-        t1.Kill();
-        t2.Kill();
 
         maskSprite2.gameObject.SetActive(false);
+        maskSprite2.color = Color.white;
         center.transform.localScale = Vector3.one;
         // Restores the mask visibility that the blink forced on, according to the current
         // selection state.

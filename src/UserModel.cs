@@ -264,7 +264,7 @@ public class UserModel : SingletonAuto<UserModel>
                 {
                     data.stages.Add(oldStages[i]);
                     data.packs[i] = oldPacks[i];
-                    data.expertModes[i] = oldExpertModes[i];
+                    data.expertModes[i] = i < oldExpertModes.Length && oldExpertModes[i];
                 }
                 else
                 {
@@ -530,8 +530,8 @@ public class UserModel : SingletonAuto<UserModel>
     }
 
     /// <summary>
-    /// exps[level - 1] is the threshold for the current level; past the table it stays at last
-    /// entry times 1.5, e.g. 1000 gives 1500.
+    /// exps[level - 1] is the threshold for the current level; past the table each level takes 1.5
+    /// times the one before, e.g. 1000 gives 1500, then 2250.
     /// </summary>
     public int GetNextLevelExp() {
         if (data.level <= gameData.exps.Length)
@@ -540,7 +540,7 @@ public class UserModel : SingletonAuto<UserModel>
         }
         else
         {
-            return (int)(gameData.exps[gameData.exps.Length - 1] * 1.5f);
+            return (int)(gameData.exps[gameData.exps.Length - 1] * Mathf.Pow(1.5f, data.level - gameData.exps.Length));
         }
     }
 

@@ -109,18 +109,21 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> heldBefore = new HashSet<KeyCode>();
 		public static bool mouseHeld;
 		public static bool mouseReleased;
 		public static Vector3 mousePosition;
 		public static int touchCount { get { return 0; } }
 
-		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
+		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !heldBefore.Contains(key); }
 		public static bool GetMouseButton(int button) { return button == 0 && mouseHeld; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && mouseReleased; }
 		public static Touch GetTouch(int index) { return new Touch(); }
 
 		internal static void EndFrame()
 		{
+			heldBefore.Clear();
+			heldBefore.UnionWith(keys);
 			keys.Clear();
 			mouseReleased = false;
 		}

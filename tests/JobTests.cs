@@ -145,7 +145,9 @@ public class JobTests : GameTest
 		Assert.Equal(2, blinking.Length);
 		Assert.Equal(blinking[0].Type, blinking[1].Type);
 		Do("wait 3");
+		Assert.All(blinking, t => Assert.Equal(Color.white, t.maskSprite2.color));
 		Click("shuffle1Go");
+		Assert.All(Object.FindObjectsOfType<Tile>(), t => Assert.True(t.hideSprite));
 		Click("useShuffle1");
 		Click("shuffle2Go");
 		Click("useShuffle2");

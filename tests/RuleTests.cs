@@ -176,7 +176,9 @@ public class RuleTests : GameTest
 		User.AddExp(400000);
 		Assert.Equal(3, User.data.level);
 		Assert.Equal(445000f / 1020000f, User.GetLevelProgress());
-
+		// Past the table each rank takes 1.5 times the one before: 59,520,000 for 11, then 89,280,000.
+		User.AddExp(60000000);
+		Assert.Equal(12, User.data.level);
 	}
 
 	[Fact]
@@ -228,6 +230,14 @@ public class RuleTests : GameTest
 		File.WriteAllText(Path.Combine(folder, "userdata.bin"), Json.Serialize(old));
 		Host.Start(folder);
 		Assert.Equal(new[] { true, false, false }, User.data.expertModes);
+
+		// Fewer stage lists than packages, and fewer expert flags than stage lists.
+		old["stages"] = ((List<object>)old["stages"]).Take(2).ToList();
+		old["packs"] = new[] { true, false };
+		File.WriteAllText(Path.Combine(folder, "userdata.bin"), Json.Serialize(old));
+		Host.Start(folder);
+		Assert.Equal(new[] { true, false, false }, User.data.expertModes);
+		Assert.Equal(3, User.data.stages.Count);
 		PlayFirstStage();
 	}
 

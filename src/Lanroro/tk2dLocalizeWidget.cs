@@ -45,7 +45,7 @@ namespace Lanroro
             if (nl != null)
             {
                 if(autoFont && SingletonAuto<tk2dAutoFont>.Instance != null)
-                    tm.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                    nl.label.font = SingletonAuto<tk2dAutoFont>.Instance.font;
                 nl.format = value;
 
 			} else if (om != null) {
