@@ -130,7 +130,7 @@ public static class Host
 			}
 			else if (looks.Length > 0) sb.AppendLine(pair.Key + ": " + looks);
 		}
-		Board board = Singleton<Board>.Instance;
+		Board board = Board.Instance;
 		foreach (Tile t in UnityEngine.Object.FindObjectsOfType<Tile>().Where(t => !t.dead).OrderBy(t => t.z).ThenBy(t => t.y).ThenBy(t => t.x))
 			sb.AppendLine(string.Format("tile {0} {1} {2} type {3} {4}{5}", t.x, t.y, t.z, t.Type,
 				board != null && board.IsTileFree(t) ? "free" : "blocked", t.IsSelected ? " selected" : ""));
@@ -187,7 +187,7 @@ public static class Host
 	/// </summary>
 	static string Preview(int pack, int stage)
 	{
-		StageDesc desc = SingletonAuto<GameModel>.Instance.GetStage(pack, stage);
+		StageDesc desc = GameModel.Instance.GetStage(pack, stage);
 		var data = (List<object>)Json.Deserialize(((TextAsset)Resources.Load(desc.name, typeof(TextAsset))).text);
 		int[] layout = ((List<object>)data[3]).SelectMany(cell => ((List<object>)cell).Select(Convert.ToInt32)).ToArray();
 		var go = new GameObject("preview");

@@ -101,7 +101,7 @@ public static class Scenes
 		Button(Go("fullVersion"), null, null).AddComponent<FullVersionButton>().url = "https://example.com/full-version";
 		Button(Go("leaderboard"), null, null).AddComponent<HighScoreButton>();
 		Toggle(Go("sound")).AddComponent<SoundButton>();
-		Button(Go("review"), null, null).GetComponent<tk2dUIItem>().OnClick += () => SingletonAuto<UserModel>.Instance.UnlockNeedReviewPackages();
+		Button(Go("review"), null, null).GetComponent<tk2dUIItem>().OnClick += () => UserModel.Instance.UnlockNeedReviewPackages();
 
 		GameObject summary = Dialog("summary", null);
 		Fill(summary.AddComponent<SummaryDialog>());

@@ -7,7 +7,7 @@ public class AutoBGM : MonoBehaviour
 {
 	void Start()
 	{
-		audio.mute = SingletonAuto<SoundManager>.Instance.bgmOff;
+		audio.mute = SoundManager.Instance.bgmOff;
 	}
 }
 
@@ -18,6 +18,6 @@ public class AutoSFX : MonoBehaviour
 {
 	void Start()
 	{
-		audio.mute = SingletonAuto<SoundManager>.Instance.sfxOff;
+		audio.mute = SoundManager.Instance.sfxOff;
 	}
 }

@@ -40,7 +40,7 @@ public class ChangeTileBgButton : MonoBehaviour {
 		}
 		else
 		{
-			SingletonAuto<MenusManager>.Instance.onlypro.SetActive(true);
+			MenusManager.Instance.onlypro.SetActive(true);
 		}
 	}
 

@@ -31,9 +31,9 @@ public class ExpBar : MonoBehaviour
 		percentLabel.Number = progress;
 		progressBar.Value = progress;
 
-		nameLabel.text = Lanroro.LocalizationManager.Localize(SingletonAuto<GameModel>.Instance.GetLevelName(level));
+		nameLabel.text = Lanroro.LocalizationManager.Localize(GameModel.Instance.GetLevelName(level));
 		
-		iconSprite.SetSprite(SingletonAuto<GameModel>.Instance.GetLevelIcon(level));
+		iconSprite.SetSprite(GameModel.Instance.GetLevelIcon(level));
 	}
 	
 	/// <summary>

@@ -50,7 +50,7 @@ public class Game : Singleton<Game>
     {
 		get {
 			if(_board == null) {
-				_board = Singleton<Board>.Instance;
+				_board = Board.Instance;
 			}
 			return _board;
 		}
@@ -60,7 +60,7 @@ public class Game : Singleton<Game>
     {
 		get {
 			if(_gameModel == null) {
-				_gameModel = SingletonAuto<GameModel>.Instance;
+				_gameModel = GameModel.Instance;
 			}
 			return _gameModel;
 		}
@@ -70,7 +70,7 @@ public class Game : Singleton<Game>
     {
 		get {
 			if(_hud == null) {
-				_hud = Singleton<GameHUD>.Instance;
+				_hud = GameHUD.Instance;
 			}
 			return _hud;
 		}
@@ -79,7 +79,7 @@ public class Game : Singleton<Game>
     public UserModel userModel {
 		get {
 			if(_userModel == null) {
-				_userModel = SingletonAuto<UserModel>.Instance;
+				_userModel = UserModel.Instance;
 			}
 			return _userModel;
 		}
@@ -90,7 +90,7 @@ public class Game : Singleton<Game>
 	/// finishes on a later frame, so Start in the new scene reads the new values.
 	/// </summary>
 	static public void PlayGame(int p, int s, bool d = false, bool e = false, bool r = false) {
-		SingletonAuto<Loading>.Instance.Show();
+		Loading.Instance.Show();
 		Application.LoadLevelAsync("Game");
 		pack = p;
 		stage = s;
@@ -104,7 +104,7 @@ public class Game : Singleton<Game>
 	/// from 1 to n, then walk the grid again to the stage with that rank.
 	/// </summary>
 	static public void PlayDailyZen() {
-		UserModel inst = SingletonAuto<UserModel>.Instance;
+		UserModel inst = UserModel.Instance;
 		int n = 0;
 		for(int i = 0; i < inst.data.stages.Count; i++) {
 			for(int j = 0; j < inst.data.stages[i].Count; j++) {
@@ -134,15 +134,15 @@ public class Game : Singleton<Game>
 	void Start()
 	{
         // A stored style of -1 means a random tile style each round, not a fixed index.
-        if (SingletonAuto<UserModel>.Instance.tile == -1) {
+        if (UserModel.Instance.tile == -1) {
 			ApplyRandomTile();
 		} else {
-			board.tileStyle = SingletonAuto<UserModel>.Instance.tile;
+			board.tileStyle = UserModel.Instance.tile;
 		}
-        if (SingletonAuto<UserModel>.Instance.tileBg == -1) {
+        if (UserModel.Instance.tileBg == -1) {
 			ApplyRandomBg();
 		} else {
-			board.bg = SingletonAuto<UserModel>.Instance.tileBg;
+			board.bg = UserModel.Instance.tileBg;
 		}
 		HOTween.defEaseType = EaseType.Linear;
 
@@ -152,7 +152,7 @@ public class Game : Singleton<Game>
 		// no match fires before the board is shown.
 		board.controller.onTilesMatched += OnHit;
 		board.controller.onTilesPreMatched += OnPreHit;
-		SingletonAuto<Loading>.Instance.Hide();
+		Loading.Instance.Hide();
 
 		BannerAds.Hide();
 		// Paired with the unsubscribe in OnDestroy so a destroyed Game is not called by later
@@ -166,8 +166,8 @@ public class Game : Singleton<Game>
 		}
 		// The shop's close item calls OnShopClose on this object by name, which resumes the combo
 		// timer paused by BuyShuffles.
-		SingletonAuto<MenusManager>.Instance.shopMenu.GetComponent<Shop>().closeItem.sendMessageTarget = gameObject;
-		SingletonAuto<MenusManager>.Instance.shopMenu.GetComponent<Shop>().closeItem.SendMessageOnClickMethodName = "OnShopClose";
+		MenusManager.Instance.shopMenu.GetComponent<Shop>().closeItem.sendMessageTarget = gameObject;
+		MenusManager.Instance.shopMenu.GetComponent<Shop>().closeItem.SendMessageOnClickMethodName = "OnShopClose";
 	}
 
 	public override void OnDestroy()
@@ -539,7 +539,7 @@ public class Game : Singleton<Game>
 	
 	public void Menu()
 	{
-		SingletonAuto<Loading>.Instance.Show();
+		Loading.Instance.Show();
 		Application.LoadLevelAsync("Main");
 	}
 
@@ -740,9 +740,9 @@ public class Game : Singleton<Game>
 
 	public void ToggleRadio()
 	{
-		SingletonAuto<UserModel>.Instance.data.radio = !SingletonAuto<UserModel>.Instance.data.radio;
-		SingletonAuto<UserModel>.Instance.Save();
+		UserModel.Instance.data.radio = !UserModel.Instance.data.radio;
+		UserModel.Instance.Save();
 		hud.UpdateRadio();
-		board.UpdateHighlights(Singleton<BoardController>.Instance.magnifier);
+		board.UpdateHighlights(BoardController.Instance.magnifier);
 	}
 }

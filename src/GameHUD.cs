@@ -99,9 +99,9 @@ public class GameHUD : Singleton<GameHUD>
 	public void UpdateBGM() {
         // A negative bgm index selects random music; otherwise the label shows the index plus one,
         // so track 0 reads as 1.
-        if (SingletonAuto<UserModel>.Instance.data.bgm >= 0) {
+        if (UserModel.Instance.data.bgm >= 0) {
             musicLabel.gameObject.SetActive(true);
-            musicLabel.Number = SingletonAuto<UserModel>.Instance.data.bgm + 1;
+            musicLabel.Number = UserModel.Instance.data.bgm + 1;
             randomeMusicLabel.SetActive(false);
         } else {
             musicLabel.gameObject.SetActive(false);
@@ -111,7 +111,7 @@ public class GameHUD : Singleton<GameHUD>
 
     public void UpdateRadio()
     {
-        if (SingletonAuto<UserModel>.Instance.data.radio)
+        if (UserModel.Instance.data.radio)
         {
             radioSprite.SetSprite("radio-on");
         }

@@ -18,13 +18,13 @@ public class MenusManager : SingletonAuto<MenusManager>
 
 	UserModel userModel
 	{
-		get { return SingletonAuto<UserModel>.Instance; }
+		get { return UserModel.Instance; }
 	}
 
 	void Start()
 	{
 		if (pages == null) return;
-		SingletonAuto<Loading>.Instance.Hide();
+		Loading.Instance.Hide();
 		userModel.UnlockNewPackages();
 		pages.Setup();
 		pages.CurrentPage = userModel.data.currentPack;

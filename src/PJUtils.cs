@@ -5,11 +5,11 @@ public static class PJUtils
 {
 	public static void ShowProgressHUD()
 	{
-		SingletonAuto<Loading>.Instance.Show();
+		Loading.Instance.Show();
 	}
 
 	public static void HideProgressHUD()
 	{
-		SingletonAuto<Loading>.Instance.Hide();
+		Loading.Instance.Hide();
 	}
 }

@@ -21,18 +21,18 @@ public class SummaryDialog : MonoBehaviour {
     }
 
     private void Refresh() {
-        expBar.Set(SingletonAuto<UserModel>.Instance.data.level, SingletonAuto<UserModel>.Instance.GetLevelProgress());
-        scoreLabel.Number = SingletonAuto<UserModel>.Instance.data.totalScore;
-        starsLabel.text = string.Format("{0}/{1} ({2:P1})", SingletonAuto<UserModel>.Instance.totalStars,
-            SingletonAuto<GameModel>.Instance.packages.Length * 28 * 4,
-            SingletonAuto<UserModel>.Instance.totalStars / (float) SingletonAuto<GameModel>.Instance.packages.Length / 28f / 4f);
-        clearBoardsLabel.Number = SingletonAuto<UserModel>.Instance.data.clearBoards;
-        comboLabel.Number = SingletonAuto<UserModel>.Instance.data.longestCombo;
-        matchesLabel.Number = SingletonAuto<UserModel>.Instance.data.matches;
+        expBar.Set(UserModel.Instance.data.level, UserModel.Instance.GetLevelProgress());
+        scoreLabel.Number = UserModel.Instance.data.totalScore;
+        starsLabel.text = string.Format("{0}/{1} ({2:P1})", UserModel.Instance.totalStars,
+            GameModel.Instance.packages.Length * 28 * 4,
+            UserModel.Instance.totalStars / (float) GameModel.Instance.packages.Length / 28f / 4f);
+        clearBoardsLabel.Number = UserModel.Instance.data.clearBoards;
+        comboLabel.Number = UserModel.Instance.data.longestCombo;
+        matchesLabel.Number = UserModel.Instance.data.matches;
         // Time is in seconds. Hours are truncated and minutes are the remainder, so 5000 s gives 1
         // hour 23 mins.
-        var hour = (int) (SingletonAuto<UserModel>.Instance.data.time/3600f);
-        var minute = (int) (SingletonAuto<UserModel>.Instance.data.time/60f)%60;
+        var hour = (int) (UserModel.Instance.data.time/3600f);
+        var minute = (int) (UserModel.Instance.data.time/60f)%60;
         if (hour == 0) {
             totalTimeLabel.text = string.Format("{0} mins", minute);
         } else {

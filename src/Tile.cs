@@ -68,7 +68,7 @@ public class Tile : MonoBehaviour {
     }
 
     private void OnClick() {
-        Singleton<BoardController>.Instance.SelectTile(this);
+        BoardController.Instance.SelectTile(this);
     }
 
     public void UpdateBackground() {
@@ -83,7 +83,7 @@ public class Tile : MonoBehaviour {
         if (isSelected) {
             maskSprite.gameObject.SetActive(false);
             maskSprite2.gameObject.SetActive(true);
-        } else if (!isSelectable && SingletonAuto<UserModel>.Instance.data.radio) {
+        } else if (!isSelectable && UserModel.Instance.data.radio) {
             maskSprite.gameObject.SetActive(true);
             maskSprite2.gameObject.SetActive(false);
         } else {

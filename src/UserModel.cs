@@ -158,7 +158,7 @@ public class UserModel : SingletonAuto<UserModel>
     {
         get
         {
-            if (_gameData == null) _gameData = SingletonAuto<GameModel>.Instance;
+            if (_gameData == null) _gameData = GameModel.Instance;
             return _gameData;
         }
     }

@@ -12,9 +12,9 @@ using Xunit;
 /// </summary>
 public class RuleTests : GameTest
 {
-	static UserModel User { get { return SingletonAuto<UserModel>.Instance; } }
+	static UserModel User { get { return UserModel.Instance; } }
 
-	static Game Round { get { return Singleton<Game>.Instance; } }
+	static Game Round { get { return Game.Instance; } }
 
 	static void PlayStage(int number)
 	{
@@ -41,10 +41,10 @@ public class RuleTests : GameTest
 		show = Show();
 		Assert.EndsWith("blocked", Line(show, "tile 3 0 1 "));
 		Assert.Contains("sound: wrongSelect", show);
-		Assert.Null(Singleton<BoardController>.Instance.selectedTile);
+		Assert.Null(BoardController.Instance.selectedTile);
 
 		// Neighbours a row off block one cell of each side, and that closes the side.
-		Board board = Singleton<Board>.Instance;
+		Board board = Board.Instance;
 		board.Clear(true);
 		board.NewTile(2, 0, 0, 1);
 		board.NewTile(0, 1, 0, 1);
@@ -334,7 +334,7 @@ public class RuleTests : GameTest
 		StoreInventory.GiveItem("zen.removeads", 1);
 		Assert.Equal("", Do("click tile5"));
 		Assert.Equal(5, User.data.tile);
-		Assert.Equal(5, Singleton<Board>.Instance.tileStyle);
+		Assert.Equal(5, Board.Instance.tileStyle);
 		Assert.DoesNotContain("[onlyproPremium]", Show());
 	}
 

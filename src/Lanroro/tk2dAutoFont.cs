@@ -47,7 +47,7 @@ namespace Lanroro
             var tm = GetComponent<tk2dTextMesh>();
             if (tm != null)
             {
-                tm.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                tm.font = tk2dAutoFont.Instance.font;
             }
         }
     }

@@ -37,7 +37,7 @@ namespace Lanroro
             {
                 nl.format = value;
                 if(autoFont)
-                    nl.label.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                    nl.label.font = tk2dAutoFont.Instance.font;
 			}
         }
 	}

@@ -44,18 +44,18 @@ namespace Lanroro
             string value = string.IsNullOrEmpty(key) ? string.Empty : localizationManager.Get(key);
             if (nl != null)
             {
-                if(autoFont && SingletonAuto<tk2dAutoFont>.Instance != null)
-                    nl.label.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                if(autoFont && tk2dAutoFont.Instance != null)
+                    nl.label.font = tk2dAutoFont.Instance.font;
                 nl.format = value;
 
 			} else if (om != null) {
-                if(autoFont && SingletonAuto<tk2dAutoFont>.Instance != null)
-                    tm.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                if(autoFont && tk2dAutoFont.Instance != null)
+                    tm.font = tk2dAutoFont.Instance.font;
                 om.text = value;
 
 			} else if (tm != null) {
-                if(autoFont && SingletonAuto<tk2dAutoFont>.Instance != null)
-                    tm.font = SingletonAuto<tk2dAutoFont>.Instance.font;
+                if(autoFont && tk2dAutoFont.Instance != null)
+                    tm.font = tk2dAutoFont.Instance.font;
                 tm.text = value;
             }else if(sm != null){
                 // For sprites the localized value is a sprite name in the same collection.
