@@ -129,7 +129,7 @@ public class Board : Singleton<Board>
 
 	public Vector3 GetPosition (int x, int y, int z)
 	{
-		return new Vector3 (x * cellSize.x, (rows - y) * cellSize.y) + (float)z * cellOffset;
+		return new Vector3 (x * cellSize.x, (rows - y) * cellSize.y) + z * cellOffset;
 	}
 
 	/// <summary>
@@ -340,7 +340,7 @@ public class Board : Singleton<Board>
 
 	public void AlignCenter()
 	{
-		Bounds bounds = Board.GetRendererBoundsInChildren(center, anchor);
+		Bounds bounds = GetRendererBoundsInChildren(center, anchor);
 
 		anchor.localPosition = anchor.localPosition - bounds.center;
 

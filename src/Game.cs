@@ -665,7 +665,7 @@ public class Game : Singleton<Game>
 			n++;
 		}
 		// Adding n before the modulo keeps the value non-negative when stepping from -1.
-		userModel.data.bgm = (userModel.data.bgm + 1 + n) % (n);
+		userModel.data.bgm = (userModel.data.bgm + 1 + n) % n;
 		if(userModel.data.bgm == bgClips.Length) {
 			userModel.data.bgm = -1;
 		}
@@ -680,7 +680,7 @@ public class Game : Singleton<Game>
 		if(userModel.isPro) {
 			n++;
 		}
-		userModel.data.bgm = (userModel.data.bgm - 1 + n) % (n);
+		userModel.data.bgm = (userModel.data.bgm - 1 + n) % n;
 		if(userModel.data.bgm == bgClips.Length) {
 			userModel.data.bgm = -1;
 		}
@@ -718,7 +718,7 @@ public class Game : Singleton<Game>
 	{
 		hideTiles = false;
 		comboStop = false;
-		foreach(Tile tile in UnityEngine.Object.FindObjectsOfType<Tile>()) {
+		foreach(Tile tile in FindObjectsOfType<Tile>()) {
 			tile.hideSprite = false;
 		} 
 
@@ -730,7 +730,7 @@ public class Game : Singleton<Game>
 	{		
 		hideTiles = true;
 		comboStop = true;
-		foreach(Tile tile in UnityEngine.Object.FindObjectsOfType<Tile>()) {
+		foreach(Tile tile in FindObjectsOfType<Tile>()) {
 			tile.hideSprite = true;
 		}
 	}

@@ -54,7 +54,7 @@ public class GameCenter : MonoBehaviour {
 	/// </summary>
 	static public string V(string oid)
 	{
-		string id = oid;
+		string id;
 		if(ids.TryGetValue(oid, out id)) {
 			return id;
 		}

@@ -164,7 +164,7 @@ public class GameHUD : Singleton<GameHUD>
 		
 		// The extra light and sound trigger only at exactly 7, not above.
 		if (combo == 7) {
-			light2.gameObject.SetActive(true);
+			light2.SetActive(true);
 			audio.PlayOneShot(comboClip);
 		}
 	}
@@ -255,8 +255,8 @@ public class GameHUD : Singleton<GameHUD>
         expBar.Set(oldRank, oldExp);
 
 		gameOverButtons.SetActive(false);
-		zenFan.gameObject.SetActive(false);
-		expertFan.gameObject.SetActive(false);
+		zenFan.SetActive(false);
+		expertFan.SetActive(false);
 		if (expert) {
 			normalScorePrompt.text = Lanroro.LocalizationManager.Localize("Score(Expert):");
 		} else {
@@ -502,7 +502,7 @@ public class GameHUD : Singleton<GameHUD>
 	
 	public void ShowZenEffect() {
 		Transform trans = Instantiate(zenEffect) as Transform;
-		trans.transform.localPosition = Vector3.zero;
+		trans.localPosition = Vector3.zero;
 		// The effect instance is destroyed after 5 seconds.
 		Destroy(trans.gameObject, 5);
 	}

@@ -62,7 +62,7 @@ public class GameModel : SingletonAuto<GameModel>
 	{
 		// The data file is a JSON array of packages. Each package is an array of stages, and each
 		// stage is [name, num, score1, score2, score3]. A shorter stage entry throws here.
-		object[] data = (Lanroro.Json.Deserialize(((Resources.Load(datafile, typeof(TextAsset)) as TextAsset)).text) as List<object>).ToArray();
+		object[] data = (Lanroro.Json.Deserialize((Resources.Load(datafile, typeof(TextAsset)) as TextAsset).text) as List<object>).ToArray();
 		stages = new StageDesc[data.Length][];
 		int packid = 0;
 		foreach (object package in data) {
@@ -71,7 +71,7 @@ public class GameModel : SingletonAuto<GameModel>
 			for (int packindex = 0; packindex < packageData.Length; ++packindex) {
 				object[] stageData = (packageData[packindex] as List<object>).ToArray();
 				stages[packid][packindex] = new StageDesc {
-					name = (string)(stageData[0]),
+					name = (string)stageData[0],
 					num = Convert.ToInt32(stageData[1]),
 					scores = new int[] {
 						Convert.ToInt32(stageData[2]),

@@ -89,7 +89,7 @@ public class Shop : MonoBehaviour
 		Debug.Log("shuffles refresh: " + StoreInventory.GetItemBalance("currency_shuffles"));
 		shufflesLabel.Number = UserModel.Instance.shuffles;
 
-		var combo = (StoreInfo.GetItemByItemId("zen.combo") as PurchasableVirtualItem);
+		var combo = StoreInfo.GetItemByItemId("zen.combo") as PurchasableVirtualItem;
 		comboLvLabel.text = string.Format(Lanroro.LocalizationManager.Localize("Extra 1s combo time - {0}"), (combo.PurchaseType as PurchaseWithMarket).MarketItem.MarketPriceAndCurrency);
 		// The balance is shown plus one, so with no combo purchases the label reads +1.
 		comboDescLabel.text = string.Format(Lanroro.LocalizationManager.Localize("Combo time +{0} seconds"), StoreInventory.GetItemBalance("currency_combos") + 1);

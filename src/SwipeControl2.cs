@@ -62,7 +62,7 @@ public class SwipeControl2 : MonoBehaviour {
 
     private IEnumerator Start() {
         if (clickEdgeToSwitch && !allowInput) {
-            UnityEngine.Debug.LogWarning("You have enabled clickEdgeToSwitch, but it will not work because allowInput is disabled!",
+            Debug.LogWarning("You have enabled clickEdgeToSwitch, but it will not work because allowInput is disabled!",
                 this);
         }
         yield return new WaitForSeconds(0.2f);

@@ -171,8 +171,7 @@ public class UserModel : SingletonAuto<UserModel>
 
     public static UserModel Create()
     {
-        var model = Instantiate(Resources.Load(prefabName, typeof(UserModel))) as UserModel;
-        return model;
+        return Instantiate(Resources.Load(prefabName, typeof(UserModel))) as UserModel;
     }
 
     /// <summary>
@@ -338,8 +337,8 @@ public class UserModel : SingletonAuto<UserModel>
         {
             // Veteran counts toward 100 total stars and elite toward 500, normal plus expert
             // stars.
-            Social.ReportProgress(GameCenter.V("zen.veteran"), (float)totalStars / 100f * 100f, (bool r) => { });
-            Social.ReportProgress(GameCenter.V("zen.elite"), (float)totalStars / 500f * 100f, (bool r) => { });
+            Social.ReportProgress(GameCenter.V("zen.veteran"), totalStars / 100f * 100f, (bool r) => { });
+            Social.ReportProgress(GameCenter.V("zen.elite"), totalStars / 500f * 100f, (bool r) => { });
         }
         totalStars += cheatStars;
     }
