@@ -221,7 +221,7 @@ public class Board : Singleton<Board>
 
 		// n must not exceed totalTypes or types[(i / 2) % n] below reads past the array; n of zero
 		// would divide by zero there.
-		n = Mathf.Min (n, 42);
+		n = Mathf.Min (n, totalTypes);
 
 		Debug.Log(string.Format("k={0} layers={1} n={2}", k, layers, n));
 
