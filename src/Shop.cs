@@ -69,9 +69,9 @@ public class Shop : MonoBehaviour
 		fetched = true;
 
 		content.SetActive(true);
-		UpdateShop("zen.shuffles5", IAPAssets.SHUFFLES_5.Name, ((StoreInfo.GetItemByItemId("zen.shuffles5") as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
-		UpdateShop("zen.shuffles20", IAPAssets.SHUFFLES_20.Name, ((StoreInfo.GetItemByItemId("zen.shuffles20") as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
-		UpdateShop("zen.shuffles99", IAPAssets.SHUFFLES_99.Name, ((StoreInfo.GetItemByItemId("zen.shuffles99") as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
+		UpdateShop(IAPAssets.ID_SHUFFLES_5, IAPAssets.SHUFFLES_5.Name, ((StoreInfo.GetItemByItemId(IAPAssets.ID_SHUFFLES_5) as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
+		UpdateShop(IAPAssets.ID_SHUFFLES_20, IAPAssets.SHUFFLES_20.Name, ((StoreInfo.GetItemByItemId(IAPAssets.ID_SHUFFLES_20) as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
+		UpdateShop(IAPAssets.ID_SHUFFLES_99, IAPAssets.SHUFFLES_99.Name, ((StoreInfo.GetItemByItemId(IAPAssets.ID_SHUFFLES_99) as PurchasableVirtualItem).PurchaseType as PurchaseWithMarket).MarketItem.GetPriceString());
 
 		Refresh();
 	}
@@ -86,12 +86,12 @@ public class Shop : MonoBehaviour
 	}
 	
 	public void Refresh() {
-		Debug.Log("shuffles refresh: " + StoreInventory.GetItemBalance("currency_shuffles"));
+		Debug.Log("shuffles refresh: " + StoreInventory.GetItemBalance(IAPAssets.ID_CURRENCY_SHUFFLES));
 		shufflesLabel.Number = UserModel.Instance.shuffles;
 
-		var combo = StoreInfo.GetItemByItemId("zen.combo") as PurchasableVirtualItem;
+		var combo = StoreInfo.GetItemByItemId(IAPAssets.ID_COMBOS_1) as PurchasableVirtualItem;
 		comboLvLabel.text = string.Format(Lanroro.LocalizationManager.Localize("Extra 1s combo time - {0}"), (combo.PurchaseType as PurchaseWithMarket).MarketItem.MarketPriceAndCurrency);
 		// The balance is shown plus one, so with no combo purchases the label reads +1.
-		comboDescLabel.text = string.Format(Lanroro.LocalizationManager.Localize("Combo time +{0} seconds"), StoreInventory.GetItemBalance("currency_combos") + 1);
+		comboDescLabel.text = string.Format(Lanroro.LocalizationManager.Localize("Combo time +{0} seconds"), StoreInventory.GetItemBalance(IAPAssets.ID_CURRENCY_COMBOS) + 1);
 	}
 }
