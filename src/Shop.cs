@@ -32,7 +32,7 @@ public class Shop : MonoBehaviour
 
 		StoreEvents.OnMarketItemsRefreshFinished += (System.Collections.Generic.List<MarketItem> ls) => {
 			PJUtils.HideProgressHUD();
-			OnProductsFecthed();
+			OnProductsFetched();
 		};
 
 		StoreEvents.OnMarketItemsRefreshFailed += (string error) => {
@@ -65,7 +65,7 @@ public class Shop : MonoBehaviour
 	void OnDisable() {
 	}
 
-	void OnProductsFecthed() {
+	void OnProductsFetched() {
 		fetched = true;
 
 		content.SetActive(true);

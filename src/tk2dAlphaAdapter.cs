@@ -7,7 +7,7 @@ using UnityEngine;
 public class tk2dAlphaAdapter : MonoBehaviour
 {
     tk2dBaseSprite[] sprites;
-    tk2dTextMesh[] textMeshs;
+    tk2dTextMesh[] textMeshes;
 
     bool mStarted;
     /// <summary>
@@ -53,7 +53,7 @@ public class tk2dAlphaAdapter : MonoBehaviour
             t.color = c;
         }
 
-        foreach (var t in textMeshs)
+        foreach (var t in textMeshes)
         {
             Color c = t.color;
             c.a = alpha;
@@ -67,6 +67,6 @@ public class tk2dAlphaAdapter : MonoBehaviour
     /// </summary>
     public void UpdateTk2ds(){
         sprites = GetComponentsInChildren<tk2dBaseSprite>();
-        textMeshs = GetComponentsInChildren<tk2dTextMesh>();
+        textMeshes = GetComponentsInChildren<tk2dTextMesh>();
     }
 }
