@@ -8,7 +8,7 @@ using Soomla.Store;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on and the error paths the code checks, each through a started game.
+/// The rules the features rest on and the error paths the code checks, each through a started game.
 /// </summary>
 public class RuleTests : GameTest
 {

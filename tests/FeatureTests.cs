@@ -7,9 +7,9 @@ using Object = UnityEngine.Object;
 using Xunit;
 
 /// <summary>
-/// One test a job of the design, driven through the host as a player would.
+/// One test a feature of the game, driven through the host as a player would.
 /// </summary>
-public class JobTests : GameTest
+public class FeatureTests : GameTest
 {
 	static UserData Data { get { return UserModel.Instance.data; } }
 
