@@ -106,11 +106,11 @@ public class UserData
         var o = (UserData)obj;
         if (o == null) return null;
         return new Dictionary<string, object>{
-            {"stages", SerializeUtils.SerializeArray((IList)o.stages, obj2 =>
+            {"stages", SerializeUtils.SerializeArray(o.stages, obj2 =>
             {
                 var l = obj2 as List<UserStage>;
                 if (l == null) return null;
-                return SerializeUtils.SerializeArray((IList)l, UserStage.ToDict);
+                return SerializeUtils.SerializeArray(l, UserStage.ToDict);
             })},
             {"packs", o.packs},
             {"currentPack", o.currentPack},
