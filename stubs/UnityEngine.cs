@@ -93,7 +93,6 @@ namespace UnityEngine
 		public GameObject() : this("New Game Object") { }
 
 		public Transform transform { get { return ownTransform; } }
-		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return active; } }
 
 		/// <summary>
